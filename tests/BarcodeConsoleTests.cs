@@ -1,0 +1,37 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Drawing.Imaging;
+using System.Reflection;
+using Xunit;
+using ZXing;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+	public class BarcodeConsoleTests
+	{
+		[Fact]
+		public void WritesBarcodeOfTheArgument()
+		{
+			String Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+			String Previous = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = Folder;
+			try
+			{
+				Assembly.Load("BarcodeConsole").EntryPoint.Invoke(null, new object[] { new String[] { "alpha beta gamma" } });
+			}
+			finally
+			{
+				Environment.CurrentDirectory = Previous;
+			}
+			using (Bitmap Image = new Bitmap(Path.Combine(Folder, "barcode.bmp")))
+			{
+				Assert.Equal(new Size(330, 180), Image.Size);
+				Assert.Equal(ImageFormat.Bmp.Guid, Image.RawFormat.Guid);
+				Assert.Equal("alpha beta gamma", new BarcodeReader().Decode(Image).Text);
+			}
+		}
+	}
+}
