@@ -6,8 +6,6 @@ using System.Reflection;
 using Xunit;
 using ZXing;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Tests
 {
 	public class BarcodeConsoleTests

@@ -222,7 +222,15 @@ namespace CDIntf
 					CDIntfNet.CDintfDll.SendMessagesTo(hintf, "");
 
 					// Destroy window
-					eventMonitor.DestroyHandle();
+					try
+					{
+						eventMonitor.DestroyHandle();
+					}
+					catch (InvalidCastException)
+					{
+						// Mono can't destroy a plain NativeWindow's handle
+						eventMonitor.ReleaseHandle();
+					}
 					eventMonitor = null;
 				}
 				return true;
@@ -460,6 +468,7 @@ namespace CDIntf
 
 				// Create a window
 				CreateParams cp = new CreateParams();
+				cp.Caption = "";
 				CreateHandle(cp);
                 StringBuilder sb;
                 sb = new StringBuilder(256);
