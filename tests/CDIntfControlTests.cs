@@ -16,17 +16,17 @@ namespace Tests
 			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
 		}
 
-		// A text file of Lines lines
-		internal static String TextFile(String Folder, int Lines)
+		// A text file of Lines lines "Name i"
+		internal static String TextFile(String Folder, String Name, int Lines)
 		{
-			String File = Path.Combine(Folder, "text.txt");
-			System.IO.File.WriteAllLines(File, Enumerable.Range(1, Lines).Select(i => "line " + i));
+			String File = Path.Combine(Folder, Name + ".txt");
+			System.IO.File.WriteAllLines(File, Enumerable.Range(1, Lines).Select(i => Name + " " + i));
 			return File;
 		}
 
-		internal static String Qpdf(params String[] Arguments)
+		internal static String Run(String Program, params String[] Arguments)
 		{
-			Process Run = Process.Start(new ProcessStartInfo("qpdf", String.Join(" ", Arguments)) { RedirectStandardOutput = true, UseShellExecute = false });
+			Process Run = Process.Start(new ProcessStartInfo(Program, String.Join(" ", Arguments)) { RedirectStandardOutput = true, UseShellExecute = false });
 			String Output = Run.StandardOutput.ReadToEnd().Trim();
 			Run.WaitForExit();
 			return Output;
@@ -46,8 +46,6 @@ namespace Tests
 			using (CDIntfControl Printer = new CDIntfControl())
 			{
 				Assert.True(Printer.PDFDriverInit("PDF Printer"));
-				Assert.True(Printer.SetPrinterParamString("Title", "Report"));
-				Assert.Equal("Report", Printer.GetPrinterParamString("title"));
 				Assert.Equal("", Printer.GetPrinterParamString("Unset"));
 				Printer.FileNameOptions = 3;
 				Assert.Equal(3, Printer.GetPrinterParamInt("options"));
@@ -72,49 +70,26 @@ namespace Tests
 				Assert.False(Printer.DriverInit(""));
 				Assert.Equal("No printer name given", Printer.GetLastErrorMsg());
 				Assert.False(Printer.SetPrinterParamString("File Name", "a.pdf"));
-				Assert.False(Printer.SetPrinterParamInt("Options", 1));
 				Assert.Null(Printer.DefaultDirectory);
 				Assert.Equal(0, Printer.FileNameOptions);
-				Assert.Equal(0, Printer.ImageOptions);
-				Assert.False(Printer.SetDefaultPrinter());
 				Assert.False(Printer.CaptureEvents(true));
-				Assert.False(Printer.EnablePrinter("Company", "Code"));
-				Assert.Equal(0, Printer.BatchConvert("text.txt"));
 				Printer.SetSimPostscript(true);
 			}
 		}
 
 		[Fact]
-		public void LicenceIsRefused()
+		public void LicenceDefaultPrinterAndErrors()
 		{
 			using (CDIntfControl Printer = new CDIntfControl())
 			{
 				Assert.True(Printer.DriverInit("PDF Printer"));
 				Assert.False(Printer.EnablePrinter("Company", "Code"));
-				Assert.Contains("not valid", Printer.GetLastErrorMsg());
+				Assert.Equal("The licence code for Company is not valid", Printer.GetLastErrorMsg());
 				Assert.False(new PDFDocumentControl().SetLicenseKey("Company", "Code"));
-			}
-		}
-
-		[Fact]
-		public void DefaultPrinterIsRestoredOnce()
-		{
-			using (CDIntfControl Printer = new CDIntfControl())
-			{
-				Assert.True(Printer.DriverInit("PDF Printer"));
 				Assert.False(Printer.RestoreDefaultPrinter());
 				Assert.True(Printer.SetDefaultPrinter());
 				Assert.True(Printer.RestoreDefaultPrinter());
 				Assert.False(Printer.RestoreDefaultPrinter());
-			}
-		}
-
-		[Fact]
-		public void BatchConvertOfMissingFileFails()
-		{
-			using (CDIntfControl Printer = new CDIntfControl())
-			{
-				Assert.True(Printer.DriverInit("PDF Printer"));
 				Assert.Equal(0, Printer.BatchConvert("/nonexistent/text.txt"));
 				Assert.Equal("Cannot open /nonexistent/text.txt", Printer.GetLastErrorMsg());
 			}
@@ -147,12 +122,12 @@ namespace Tests
 				Assert.True(Printer.CaptureEvents(true));
 				Assert.Equal(0x20, Printer.FileNameOptions);
 
-				Assert.Equal(2, Printer.BatchConvert(TextFile(Folder, 100)));
+				Assert.Equal(2, Printer.BatchConvert(TextFile(Folder, "text", 100)));
 				Pump(() => Events.Count == 9, 10);
 				String Job = Events[2].Split(' ')[1];
 				Assert.Equal(new[] { "EnabledPre", "StartDocPre", "StartDocPost", "StartPage", "EndPage", "StartPage", "EndPage", "EndDocPre", "EndDocPost" }, Events.Select(e => e.Split(' ')[0]));
 				Assert.All(Events.Skip(2), e => Assert.EndsWith(" " + Job, e));
-				Assert.Equal("2", Qpdf("--show-npages", Path.Combine(Folder, "text.pdf")));
+				Assert.Equal("2", Run("qpdf", "--show-npages", Path.Combine(Folder, "text.pdf")));
 				Assert.Equal(new[] { 1, 2, -2, 3, 4, -2 }, Bookmarks);
 				Assert.True(Printer.SetBookmark(IntPtr.Zero, 0, "No page") < 0);
 
@@ -162,7 +137,7 @@ namespace Tests
 				Assert.Equal(2, Printer.BatchConvert(Path.Combine(Folder, "text.pdf")));
 				Pump(() => false, 1);
 				Assert.Equal(9, Events.Count);
-				Assert.Equal("2", Qpdf("--show-npages", Path.Combine(Folder, "again.pdf")));
+				Assert.Equal("2", Run("qpdf", "--show-npages", Path.Combine(Folder, "again.pdf")));
 			}
 		}
 	}

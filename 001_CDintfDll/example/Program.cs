@@ -40,8 +40,17 @@ namespace Example
 				{
 					Application.DoEvents();
 				}
-				Console.WriteLine("EndDocPost: printed to {0}", Path.Combine(Printer.DefaultDirectory, Printer.DefaultFileName));
+				String Pdf = Path.Combine(Printer.DefaultDirectory, Printer.DefaultFileName);
+				Console.WriteLine("EndDocPost: printed to {0}", Pdf);
 				Printer.CaptureEvents(false);
+
+				// Encrypt the PDF beside it, with a user password, and export it to HTML
+				PDFDocumentControl Document = new PDFDocumentControl();
+				if (Document.Open(Pdf, "") && Document.Encrypt128("owner", "user", 4) && Document.Save(Path.ChangeExtension(Pdf, ".encrypted.pdf"))
+					&& Document.ExportToHTML(Path.ChangeExtension(Pdf, ".html"), acHtmlExportOptions.acHtmlExportOptionsSinglePage) && Document.Close())
+				{
+					Console.WriteLine("Encrypted to {0}, exported to {1}", Path.ChangeExtension(Pdf, ".encrypted.pdf"), Path.ChangeExtension(Pdf, ".html"));
+				}
 			}
 			return 0;
 		}

@@ -7,12 +7,14 @@
 #include <string.h>
 #include <strings.h>
 #include <stdarg.h>
+#include <unistd.h>
 #include <fcntl.h>
 #include <spawn.h>
 #include <sys/wait.h>
 #include <X11/Xlib.h>
 
 #define PRINTERS 8
+#define DOCS 16
 #define PARAMS 32
 #define BOOKMARKS 64
 #define LINES 60
@@ -22,12 +24,19 @@ unsigned RegisterWindowMessage(const char *Message);
 
 typedef struct
 {
-	int Used, Job, Pages, Bookmarks;
+	int Used, Job, Pages, Bookmarks, Restore;
 	char Name[256], Window[64], Saved[256], Keys[PARAMS][64], Values[PARAMS][1024];
 	int Parents[BOOKMARKS];
 } Printer;
 
+typedef struct
+{
+	int Used, Bits, Permissions, Linearize, Optimize;
+	char Work[128], Name[1024], Owner[256], User[256];
+} Doc;
+
 static Printer Printers[PRINTERS];
+static Doc Docs[DOCS];
 static char LastError[1024], DefaultPrinter[256], Temp[64];
 static int Jobs;
 
@@ -66,14 +75,14 @@ static int run(char *const Argv[], const char *Out)
 		waitpid(pid, &status, 0);
 	posix_spawn_file_actions_destroy(&fa);
 	status = WIFEXITED(status) ? WEXITSTATUS(status) : -1;
-	if (status != 0 && status != 3 && (f = fopen(err, "r")))
-	{
-		if (!fgets(LastError, sizeof LastError, f))
-			fail("%s failed", Argv[0]);
-		LastError[strcspn(LastError, "\n")] = 0;
+	if (status == 0 || status == 3)
+		return 1;
+	if (!(f = fopen(err, "r")) || !fgets(LastError, sizeof LastError, f))
+		fail("%s failed", Argv[0]);
+	LastError[strcspn(LastError, "\n")] = 0;
+	if (f)
 		fclose(f);
-	}
-	return status == 0 || status == 3 ? 1 : fail("%s", LastError);
+	return 0;
 }
 
 static Printer *printer(void *h)
@@ -145,7 +154,7 @@ int SetPrinterParamStr(void *hPrinter, const char *szParam, const char *szValue)
 int GetPrinterParamStr(void *hPrinter, const char *szParam, char *szValue, int nLen)
 {
 	Printer *p = printer(hPrinter);
-	if (!p || !szParam || !szValue || nLen < 1)
+	if (!p || !szParam)
 		return 0;
 	snprintf(szValue, nLen, "%s", param(p, szParam, 0));
 	return 1;
@@ -197,36 +206,33 @@ int SendMessagesTo(void *hPrinter, const char *szWndClass)
 	return p != NULL;
 }
 
+/* The process's default printer; a printer remembers the one before it */
 int SetDefaultPrinter(void *hPrinter)
 {
 	Printer *p = printer(hPrinter);
-	if (!p)
-		return 0;
-	if (!*p->Saved)
-		snprintf(p->Saved, sizeof p->Saved, "%s", *DefaultPrinter ? DefaultPrinter : "-");
-	snprintf(DefaultPrinter, sizeof DefaultPrinter, "%s", p->Name);
-	return 1;
+	if (p && !p->Restore++)
+		strcpy(p->Saved, DefaultPrinter);
+	return p && strcpy(DefaultPrinter, p->Name);
 }
 
 int RestoreDefaultPrinter(void *hPrinter)
 {
 	Printer *p = printer(hPrinter);
-	if (!p || !*p->Saved)
+	if (!p || !p->Restore)
 		return p ? fail("No default printer to restore") : 0;
-	snprintf(DefaultPrinter, sizeof DefaultPrinter, "%s", strcmp(p->Saved, "-") ? p->Saved : "");
-	*p->Saved = 0;
-	return 1;
+	p->Restore = 0;
+	return !!strcpy(DefaultPrinter, p->Saved);
 }
 
 /* A licence activation: the stand-in has no keys and refuses every one */
-int EnablePrinter(void *hPrinter, const char *Company, const char *Code)
-{
-	return printer(hPrinter) ? fail("The licence code for %s is not valid", Company ? Company : "") : 0;
-}
-
 int SetLicenseKey(const char *Company, const char *Code)
 {
 	return fail("The licence code for %s is not valid", Company ? Company : "");
+}
+
+int EnablePrinter(void *hPrinter, const char *Company, const char *Code)
+{
+	return printer(hPrinter) ? SetLicenseKey(Company, Code) : 0;
 }
 
 void GetLastErrorMsg(char *Msg, int MaxMsg)
@@ -331,18 +337,28 @@ static int textpdf(FILE *In, const char *Out)
 	return n;
 }
 
+/* Copies Name without its extension to To */
+static char *stem(char *To, size_t Size, const char *Name)
+{
+	char *dot, *slash;
+	snprintf(To, Size, "%s", Name);
+	dot = strrchr(To, '.');
+	slash = strrchr(To, '/');
+	if (dot && (!slash || dot > slash))
+		*dot = 0;
+	return To;
+}
+
 /* Prints File on p as a job named Name: the PDF goes to "File Name" (inside "File Location"
    unless absolute), or to Name's base name with .pdf in "File Location" */
 static int job(Printer *p, const char *File, const char *Name)
 {
-	char out[2048], base[1024], head[5] = "", *dir = param(p, "File Location", 0), *name = param(p, "File Name", 0), *dot;
+	char out[2048], base[1024], head[5] = "", *dir = param(p, "File Location", 0), *name = param(p, "File Name", 0);
 	char *count[] = { "qpdf", "--show-npages", out, NULL }, *copy[] = { "qpdf", (char *)File, out, NULL };
 	FILE *f = fopen(File, "rb");
 	if (!f)
 		return fail("Cannot open %s", File);
-	snprintf(base, sizeof base, "%s", strrchr(Name, '/') ? strrchr(Name, '/') + 1 : Name);
-	if ((dot = strrchr(base, '.')))
-		*dot = 0;
+	stem(base, sizeof base, strrchr(Name, '/') ? strrchr(Name, '/') + 1 : Name);
 	if (*name == '/')
 		snprintf(out, sizeof out, "%s", name);
 	else
@@ -374,4 +390,250 @@ int BatchConvertEx(void *hPrinter, const char *FileName)
 {
 	Printer *p = printer(hPrinter);
 	return p && FileName ? job(p, FileName, FileName) : 0;
+}
+
+/* A document is worked on in a temporary copy, decrypted */
+static Doc *doc(void *h)
+{
+	long i = (long)h;
+	if (i < 1 || i > DOCS || !Docs[i - 1].Used)
+		return (Doc *)(long)fail("Not an open document");
+	return &Docs[i - 1];
+}
+
+int DocOpen(void **phDoc, const char *Filename, const char *password)
+{
+	char pw[300], work[16];
+	int i;
+	for (i = 0; i < DOCS && Docs[i].Used; i++)
+		;
+	if (i == DOCS || !Filename)
+		return fail("Cannot open a document"), -1;
+	memset(&Docs[i], 0, sizeof Docs[i]);
+	snprintf(work, sizeof work, "doc%d.pdf", i);
+	snprintf(Docs[i].Work, sizeof Docs[i].Work, "%s", temp(work));
+	snprintf(Docs[i].Name, sizeof Docs[i].Name, "%s", Filename);
+	snprintf(pw, sizeof pw, "--password=%s", password ? password : "");
+	char *argv[] = { "qpdf", pw, "--decrypt", (char *)Filename, Docs[i].Work, NULL };
+	if (!run(argv, NULL))
+		return -1;
+	Docs[i].Used = 1;
+	*phDoc = (void *)(long)(i + 1);
+	return 0;
+}
+
+int DocClose(void *hDoc)
+{
+	Doc *d = doc(hDoc);
+	if (!d)
+		return -1;
+	unlink(d->Work);
+	d->Used = 0;
+	return 0;
+}
+
+/* Runs qpdf as Argv, then its output (argument 6) becomes d */
+static int rewrite(Doc *d, Doc *Src, char **Argv)
+{
+	return d && Src && run(Argv, NULL) && !rename(Argv[6], d->Work) ? 0 : -1;
+}
+
+int DocAppend(void *hDoc, void *hDocSrc)
+{
+	Doc *d = doc(hDoc), *s = doc(hDocSrc);
+	char *argv[] = { "qpdf", d ? d->Work : "", "--pages", ".", s ? s->Work : "", "--", temp("new.pdf"), NULL };
+	return rewrite(d, s, argv);
+}
+
+/* Page n of the source over or under page n; with Repeat, the source's pages start over */
+int DocMerge(void *hDoc, void *hDocSrc, int Repeat, int OnTop)
+{
+	Doc *d = doc(hDoc), *s = doc(hDocSrc);
+	char *argv[] = { "qpdf", d ? d->Work : "", OnTop ? "--overlay" : "--underlay", s ? s->Work : "", Repeat ? "--repeat=1-z" : "--from=1-z", "--", temp("new.pdf"), NULL };
+	return rewrite(d, s, argv);
+}
+
+/* Encryption, linearization and object streams are applied when the document is saved */
+static int encrypt(void *hDoc, const char *Owner, const char *User, int Permissions, int Bits)
+{
+	Doc *d = doc(hDoc);
+	if (!d)
+		return -1;
+	snprintf(d->Owner, sizeof d->Owner, "%s", Owner ? Owner : "");
+	snprintf(d->User, sizeof d->User, "%s", User ? User : "");
+	d->Permissions = Permissions;
+	d->Bits = Bits;
+	return 0;
+}
+
+int DocEncrypt(void *hDoc, const char *OwnerPassword, const char *UserPassword, int Permissions)
+{
+	return encrypt(hDoc, OwnerPassword, UserPassword, Permissions, 40);
+}
+
+int DocEncrypt128(void *hDoc, const char *OwnerPassword, const char *UserPassword, int Permissions)
+{
+	return encrypt(hDoc, OwnerPassword, UserPassword, Permissions, 128);
+}
+
+int DocLinearize(void *hDoc)
+{
+	Doc *d = doc(hDoc);
+	return d ? (d->Linearize = 1) - 1 : -1;
+}
+
+int DocOptimize(void *hDoc, int Level)
+{
+	Doc *d = doc(hDoc);
+	return d ? (d->Optimize = Level > 0) * 0 : -1;
+}
+
+int DocSave(void *hDoc, const char *Filename)
+{
+	Doc *d = doc(hDoc);
+	char bits[8], print[16], modify[24], extract[16], annotate[16];
+	char *argv[20] = { "qpdf", "--allow-weak-crypto", d ? d->Work : "" }, **a = argv + 3;
+	int w = d && d->Bits == 40, p = d ? d->Permissions : 0;
+	if (!d || !Filename)
+		return -1;
+	if (d->Linearize)
+		*a++ = "--linearize";
+	if (d->Optimize)
+		*a++ = "--object-streams=generate";
+	if (d->Bits)
+	{
+		/* PDF permission bits: 3 print, 4 modify, 5 copy, 6 annotate */
+		snprintf(bits, sizeof bits, "%d", d->Bits);
+		snprintf(print, sizeof print, "--print=%s", p & 4 ? (w ? "y" : "full") : (w ? "n" : "none"));
+		snprintf(modify, sizeof modify, "--modify%s=%c", w ? "" : "-other", p & 8 ? 'y' : 'n');
+		snprintf(extract, sizeof extract, "--extract=%c", p & 16 ? 'y' : 'n');
+		snprintf(annotate, sizeof annotate, "--annotate=%c", p & 32 ? 'y' : 'n');
+		char *encryption[] = { "--encrypt", d->User, d->Owner, bits, print, modify, extract, annotate, "--" };
+		memcpy(a, encryption, sizeof encryption);
+		a += 9;
+	}
+	*a = (char *)Filename;
+	return run(argv, NULL) ? 0 : -1;
+}
+
+/* Pages lStartPage..lEndPage, lCopies times, as a job of the printer of that name */
+int DocPrint(void *hDoc, const char *PrinterName, int lStartPage, int lEndPage, int lCopies)
+{
+	Doc *d = doc(hDoc);
+	Printer *p = NULL;
+	char range[32], *argv[6 + 2 * (lCopies > 0 ? lCopies : 0)];
+	int i, n = 3;
+	for (i = 0; i < PRINTERS; i++)
+		if (Printers[i].Used && PrinterName && !strcmp(Printers[i].Name, PrinterName))
+			p = &Printers[i];
+	snprintf(range, sizeof range, "%d-%d", lStartPage, lEndPage);
+	argv[0] = "qpdf";
+	argv[1] = "--empty";
+	argv[2] = "--pages";
+	for (i = 0; i < lCopies; i++)
+	{
+		argv[n++] = d ? d->Work : "";
+		argv[n++] = range;
+	}
+	argv[n++] = "--";
+	argv[n] = temp("print.pdf");
+	argv[n + 1] = NULL;
+	return d && (p || fail("No printer %s", PrinterName ? PrinterName : "")) && run(argv, NULL) && job(p, argv[n], d->Name) > 0 ? 0 : -1;
+}
+
+/* Options: 1 positioned layers, 2 a single page, 3 a page each */
+int DocConvertToHTML(void *hDoc, const char *FileName, unsigned Options)
+{
+	static char *options[][3] = { { "-c", "-s", "-noframes" }, { "-s", "-noframes", "-i" }, { "-c", "-i", "-q" } };
+	Doc *d = doc(hDoc);
+	if (!d || !FileName || Options < 1 || Options > 3)
+		return -1;
+	char *argv[] = { "pdftohtml", "-q", options[Options - 1][0], options[Options - 1][1], options[Options - 1][2], d->Work, (char *)FileName, NULL };
+	return run(argv, NULL) ? 0 : -1;
+}
+
+/* A JPEG a page, named after FileName; Level 1-9 sets the quality */
+int DocConvertToJPEG(void *hDoc, const char *FileName, unsigned Resolution, unsigned Level)
+{
+	Doc *d = doc(hDoc);
+	char r[16], q[32], prefix[1024];
+	if (!d || !FileName)
+		return -1;
+	snprintf(r, sizeof r, "%u", Resolution);
+	snprintf(q, sizeof q, "quality=%u", Level * 11 > 100 ? 100 : Level * 11);
+	char *argv[] = { "pdftoppm", "-jpeg", "-r", r, "-jpegopt", q, d->Work, stem(prefix, sizeof prefix, FileName), NULL };
+	return run(argv, NULL) ? 0 : -1;
+}
+
+/* The document's text as plain text (Kind 0), RTF (1) or a SpreadsheetML workbook (2);
+   with Split, runs of spaces become tabs or cells; with Sheets, a sheet a page */
+static int text(void *hDoc, const char *FileName, int Kind, int Split, int Sheets)
+{
+	static const char *head[] = { "", "{\\rtf1\\ansi\\deff0{\\fonttbl{\\f0 Courier New;}}\\f0\\fs20\n",
+		"<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>\n<?mso-application progid=\"Excel.Sheet\"?>\n"
+		"<Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\">\n" };
+	static const char *tab[] = { "\t", "\\tab ", "</Data></Cell><Cell><Data ss:Type=\"String\">" };
+	static const char *end[] = { "\n", "\\par\n", "</Data></Cell></Row>\n" };
+	Doc *d = doc(hDoc);
+	char line[4096], *c, *txt = temp("text.txt");
+	char *argv[] = { "pdftotext", "-layout", "-enc", "Latin1", d ? d->Work : "", txt, NULL };
+	FILE *in, *out;
+	int sheet = 0, sheets = 0;
+	if (!d || !FileName || !run(argv, NULL) || !(in = fopen(txt, "r")))
+		return -1;
+	if (!(out = fopen(FileName, "w")))
+		return fclose(in), fail("Cannot write %s", FileName), -1;
+	fputs(head[Kind], out);
+	while (fgets(line, sizeof line, in))
+	{
+		c = line;
+		/* A new page */
+		if (*c == '\f')
+		{
+			if (sheet && Sheets)
+				sheet = 0, fputs("</Table></Worksheet>\n", out);
+			if (!*++c)
+				continue;
+			if (Kind == 1)
+				fputs("\\page\n", out);
+		}
+		if (Kind == 2 && !sheet)
+			sheet = 1, fprintf(out, "<Worksheet ss:Name=\"Sheet%d\"><Table>\n", ++sheets);
+		if (Kind == 2)
+			fputs("<Row><Cell><Data ss:Type=\"String\">", out);
+		for (; *c && *c != '\n'; c++)
+			if (Split && c[0] == ' ' && c[1] == ' ')
+			{
+				while (c[1] == ' ')
+					c++;
+				fputs(tab[Kind], out);
+			}
+			else if (Kind == 1 && (strchr("\\{}", *c) || *c & 0x80))
+				fprintf(out, *c & 0x80 ? "\\'%02x" : "\\%c", *c & 0xff);
+			else if (Kind == 2 && strchr("&<>", *c))
+				fprintf(out, "&#%d;", *c);
+			else
+				fputc(*c, out);
+		fputs(end[Kind], out);
+	}
+	if (Kind == 2 && !sheets)
+		sheet = 1, fputs("<Worksheet ss:Name=\"Sheet1\"><Table>\n", out);
+	if (sheet)
+		fputs("</Table></Worksheet>\n", out);
+	fputs(Kind == 1 ? "}\n" : Kind == 2 ? "</Workbook>\n" : "", out);
+	fclose(in);
+	fclose(out);
+	return 0;
+}
+
+/* Options 3: plain text */
+int DocConvertToRTF(void *hDoc, const char *FileName, unsigned Options, int UseTab)
+{
+	return text(hDoc, FileName, Options == 3 ? 0 : 1, UseTab, 0);
+}
+
+/* Options 1: a sheet a page */
+int DocConvertToEXCEL(void *hDoc, const char *FileName, unsigned Options)
+{
+	return text(hDoc, FileName, 2, 1, Options == 1);
 }
