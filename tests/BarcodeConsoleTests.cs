@@ -18,7 +18,7 @@ namespace Tests
 			Environment.CurrentDirectory = Folder;
 			try
 			{
-				Assembly.Load("BarcodeConsole").EntryPoint.Invoke(null, new object[] { new String[] { "alpha beta gamma" } });
+				Assembly.Load("BarcodeConsole").EntryPoint.Invoke(null, new object[] { new String[] { "a b c d e f g h i j k l" } });
 			}
 			finally
 			{
@@ -28,7 +28,7 @@ namespace Tests
 			{
 				Assert.Equal(new Size(330, 180), Image.Size);
 				Assert.Equal(ImageFormat.Bmp.Guid, Image.RawFormat.Guid);
-				Assert.Equal("alpha beta gamma", new BarcodeReader().Decode(Image).Text);
+				Assert.Equal("a b c d e f g h i j k l", new BarcodeReader().Decode(Image).Text);
 			}
 		}
 	}

@@ -54,9 +54,10 @@ namespace BarcodeLib.Barcode.PDF417
 			ImageHeight = matrix.Height * BarWidth;
 		}
 
-		// Draws the barcode scaled to ImageWidth x ImageHeight and saves it to FileName
+		// Draws the barcode in ImageWidth x ImageHeight, centred, whole pixels a module, and saves it to FileName
 		public void drawBarcode(String FileName)
 		{
+			int Width = Math.Max(1, ImageWidth / matrix.Width) * matrix.Width;
 			using (Bitmap modules = new BarcodeWriter().Write(matrix))
 			using (Bitmap image = new Bitmap(ImageWidth, ImageHeight))
 			{
@@ -64,7 +65,8 @@ namespace BarcodeLib.Barcode.PDF417
 				{
 					g.InterpolationMode = InterpolationMode.NearestNeighbor;
 					g.PixelOffsetMode = PixelOffsetMode.Half;
-					g.DrawImage(modules, 0, 0, ImageWidth, ImageHeight);
+					g.Clear(Color.White);
+					g.DrawImage(modules, (ImageWidth - Width) / 2, 0, Width, ImageHeight);
 				}
 				image.Save(FileName, ImageFormat);
 			}
