@@ -13,7 +13,7 @@ namespace Tests
 		[Fact]
 		public void WritesBarcodeOfTheArgument()
 		{
-			String Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+			String Folder = CDIntfControlTests.Folder();
 			String Previous = Environment.CurrentDirectory;
 			Environment.CurrentDirectory = Folder;
 			try

@@ -16,7 +16,6 @@
 #define PRINTERS 8
 #define DOCS 16
 #define PARAMS 32
-#define BOOKMARKS 64
 #define LINES 60
 
 extern char **environ;
@@ -26,7 +25,6 @@ typedef struct
 {
 	int Used, Job, Pages, Bookmarks, Restore;
 	char Name[256], Window[64], Saved[256], Keys[PARAMS][64], Values[PARAMS][1024];
-	int Parents[BOOKMARKS];
 } Printer;
 
 typedef struct
@@ -249,11 +247,9 @@ int SetBookmark(void *hDC, int Parent, const char *Title)
 	for (i = 0; i < PRINTERS; i++)
 		if (Printers[i].Used && Printers[i].Job == dc >> 16 && page >= 1 && page <= Printers[i].Pages)
 		{
-			Printer *p = &Printers[i];
-			if (Parent < 0 || Parent > p->Bookmarks || p->Bookmarks == BOOKMARKS)
+			if (Parent < 0 || Parent > Printers[i].Bookmarks)
 				return fail("Not a bookmark of this job: %d", Parent), -2;
-			p->Parents[p->Bookmarks] = Parent;
-			return ++p->Bookmarks;
+			return ++Printers[i].Bookmarks;
 		}
 	return fail("Not a page of a printing job"), -1;
 }
@@ -289,10 +285,11 @@ static int textpdf(FILE *In, const char *Out)
 	FILE *f = fopen(Out, "wb"), *m;
 	char line[86], *buf, *c;
 	size_t len;
-	long *off = calloc(4, sizeof(long)), x;
+	long *off, x;
 	int n = 0, i, more = 1;
 	if (!f)
-		return free(off), fail("Cannot write %s", Out);
+		return fail("Cannot write %s", Out);
+	off = calloc(4, sizeof(long));
 	fputs("%PDF-1.4\n", f);
 	off[3] = ftell(f);
 	fputs("3 0 obj <</Type/Font/Subtype/Type1/BaseFont/Courier>> endobj\n", f);
