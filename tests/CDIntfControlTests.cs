@@ -63,6 +63,12 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ExampleWithoutFileShowsUsage()
+		{
+			Assert.Equal(1, System.Reflection.Assembly.Load("Example").EntryPoint.Invoke(null, new Object[] { new String[0] }));
+		}
+
+		[Fact]
 		public void NoSessionFails()
 		{
 			using (CDIntfControl Printer = new CDIntfControl())

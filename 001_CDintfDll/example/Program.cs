@@ -10,6 +10,11 @@ namespace Example
 	{
 		static int Main(string[] args)
 		{
+			if (args.Length == 0)
+			{
+				Console.WriteLine("Usage: Example file");
+				return 1;
+			}
 			bool Done = false;
 			using (CDIntfControl Printer = new CDIntfControl())
 			{
@@ -50,6 +55,11 @@ namespace Example
 					&& Document.ExportToHTML(Path.ChangeExtension(Pdf, ".html"), acHtmlExportOptions.acHtmlExportOptionsSinglePage) && Document.Close())
 				{
 					Console.WriteLine("Encrypted to {0}, exported to {1}", Path.ChangeExtension(Pdf, ".encrypted.pdf"), Path.ChangeExtension(Pdf, ".html"));
+				}
+				else
+				{
+					Console.WriteLine(Printer.GetLastErrorMsg());
+					return 1;
 				}
 			}
 			return 0;
