@@ -24,9 +24,9 @@ namespace CDIntf
 	public enum acJpegExportOptions
 	{
 		acJpegExportOptionsDefault = 0,
-		acJpegExportOptionsLow = 0x960003 + 0x600000 * 0,
-		acJpegExportOptionsMedium = 0x12C0007 + 0x600000 * 0,
-		acJpegExportOptionsHigh = 0x2580009 + 0x600000 * 0
+		acJpegExportOptionsLow = 0x960003,
+		acJpegExportOptionsMedium = 0x12C0007,
+		acJpegExportOptionsHigh = 0x2580009
 	}
 
 	public enum acExcelExportOptions
